@@ -65,8 +65,8 @@ namespace MelviRix.Driver
                     p = Process.Start(si);
 
                     // Only the first line read counts: any line, matching or not, ends the loop. A
-                    // null line or a read error throws and is retried, up to five tries one second
-                    // apart.
+                    // null line (the proxy has ended) gives false; a read error throws and is
+                    // retried, up to five tries one second apart.
                     if (p != null)
                     {
                         // プロキシ起動メッセージ（Proxy is running）がStdOutで検出されるか5回トライする
@@ -76,7 +76,7 @@ namespace MelviRix.Driver
                             {
                                 Thread.Sleep(1000);
 
-                                b = p.StandardOutput.ReadLine().StartsWith("Proxy is running");
+                                b = p.StandardOutput.ReadLine()?.StartsWith("Proxy is running") == true;
 
                                 break;
                             }
