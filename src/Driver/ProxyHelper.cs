@@ -65,10 +65,13 @@ namespace MelviRix.Driver
                     p = Process.Start(si);
 
                     // Only the first line read counts: any line, matching or not, ends the loop. A
-                    // null line (the proxy has ended) gives false; a read error throws and is
-                    // retried, up to five tries one second apart.
+                    // null line (the proxy has ended) gives false, and so does no line within five
+                    // tries of one second each.
                     if (p != null)
                     {
+                        // 最初の1行を読む（各トライで届いたかを見る）
+                        var line = p.StandardOutput.ReadLineAsync();
+
                         // プロキシ起動メッセージ（Proxy is running）がStdOutで検出されるか5回トライする
                         for( int i = 0; i < 5; i++)
                         {
@@ -76,7 +79,13 @@ namespace MelviRix.Driver
                             {
                                 Thread.Sleep(1000);
 
-                                b = p.StandardOutput.ReadLine()?.StartsWith("Proxy is running") == true;
+                                if (!line.IsCompleted)
+                                {
+                                    b = false;
+                                    continue;
+                                }
+
+                                b = line.Result?.StartsWith("Proxy is running") == true;
 
                                 break;
                             }
@@ -84,13 +93,17 @@ namespace MelviRix.Driver
                         }
                     }
 
-                    // If the proxy never announced itself it is told to exit and waited on with no
-                    // time limit. A process that ignores "Exit" blocks this call.
+                    // If the proxy never announced itself it is told to exit and waited on for up to
+                    // three seconds; one that ignores "Exit" is killed.
                     if (!b)
                     {
                         // プロキシの起動が確認できなかったら終了させる
                         p.StandardInput.WriteLine("Exit");
-                        p.WaitForExit();
+                        if (!p.WaitForExit(3000))
+                        {
+                            p.Kill();
+                        }
+                        p.Dispose();
                         p = null;
                     }
 
@@ -99,6 +112,9 @@ namespace MelviRix.Driver
                 {
                      // A failed start returns false with the allocated port still marked as used.
                      b = false;
+                     // 終了済みのプロキシ（"Exit"が書けない）も破棄する
+                     p?.Dispose();
+                     p = null;
                 }
             }
 
@@ -113,11 +129,6 @@ namespace MelviRix.Driver
         /// <returns>true:正常終了 false:終了失敗</returns>
         public static bool StopProxy(ushort portNo, Process p)
         {
-            // 割当の解放
-            ProxyPort.FreePort(portNo);
-
-            // The port is released before the process is gone, so another caller can receive the
-            // same number while this proxy may still hold it.
             Thread.Sleep(1000);
 
             // プロキシを終了をさせる
@@ -125,6 +136,9 @@ namespace MelviRix.Driver
             
             // プロキシの終了を待つ（最大３秒）
             bool b = p.WaitForExit(3000);
+
+            // 割当の解放（プロキシの終了を待った後）
+            ProxyPort.FreePort(portNo);
 
             // Mainウインドウを閉じる
             try

@@ -27,9 +27,12 @@ namespace MelviRix.Proxy
             try
             {
                 // A new client is built only when none exists or the URI changed. The previous
-                // client is dropped here without being closed.
+                // client is closed first.
                 if (client == null || uri != serverUri)
                 {
+                    // 前のクライアントを閉じる
+                    Close();
+
                     // コントラクト記述子を作る
                     ContractDescription cd;
                     cd = ContractDescription.GetContract(typeof(IProxy));
@@ -113,7 +116,12 @@ namespace MelviRix.Proxy
             catch (Exception)
             {
                 // Any other exception from the action also counts as fatal and discards the
-                // client, though it is not aborted.
+                // client after aborting it.
+                if (client != null)
+                {
+                    client.Abort();
+                }
+
                 client = null;
 
                 // 致命的不具合イベント
