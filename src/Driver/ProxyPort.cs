@@ -99,7 +99,7 @@ namespace MelviRix.Driver
         {
             // For 6105 this gives index 5. For a port below 6100 the ushort difference is promoted
             // to int, giving a negative index that the range check rejects.
-            int i = (int)(portNo - startPortNo);
+            int i = portNo - startPortNo;
 
             if (i >= 0 && i < stockPortNum)
             {
