@@ -45,8 +45,8 @@ namespace MelviRix.Proxy
                     ep = new EndpointAddress(uri);
 
                     // サービスのエンドポイントを作る
-                    System.ServiceModel.Description.ServiceEndpoint se;
-                    se = new System.ServiceModel.Description.ServiceEndpoint(cd, nb, ep);
+                    ServiceEndpoint se;
+                    se = new ServiceEndpoint(cd, nb, ep);
 
                     // クライアント生成
                     client = new ProxyClient(se);
