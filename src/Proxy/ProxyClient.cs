@@ -9,7 +9,7 @@ namespace MelviRix.Proxy
     public class ProxyClient : ClientBase<IProxy>, IDisposable
     {
         // デバイスハンドル
-        private  int handler = 0;
+        private  int handle = 0;
 
         /// <summary>
         /// コンストラクタ
@@ -60,7 +60,7 @@ namespace MelviRix.Proxy
 
             if (b)
             {
-                handler = h;
+                handle = h;
             }
 
             return b;
@@ -71,57 +71,57 @@ namespace MelviRix.Proxy
         {
             // The handle is not reset after close, so calls after closing still pass the old
             // handle.
-            return Channel.closeMX100(handler);
+            return Channel.closeMX100(handle);
         }
 
         // 測定開始
         public int measStartMX100()
         {
-            return Channel.measStartMX100(handler);
+            return Channel.measStartMX100(handle);
         }
 
         // 測定停止
         public int measStopMX100()
         {
-            return Channel.measStopMX100(handler);
+            return Channel.measStopMX100(handle);
         }
 
         // シリアル番号取得
         public int toUnitSerialMX100( out string serialNo )
         {
-            return Channel.toUnitSerialMX100(handler, out serialNo);
+            return Channel.toUnitSerialMX100(handle, out serialNo);
         }
 
         // 測定刻み取得
         public int statusFIFOIntervalMX100(int fifoNo)
         {
-            return Channel.statusFIFOIntervalMX100(handler, fifoNo);
+            return Channel.statusFIFOIntervalMX100(handle, fifoNo);
         }
 
         // モジュールの型番取得
         public int moduleTypeMX100(int moduleNo)
         {
-            return Channel.moduleTypeMX100(handler, moduleNo);
+            return Channel.moduleTypeMX100(handle, moduleNo);
         }
 
         // モジュールのch数取得
         public int moduleChNumMX100(int moduleNo)
         {
-            return Channel.moduleChNumMX100(handler, moduleNo);
+            return Channel.moduleChNumMX100(handle, moduleNo);
         }
 
         // ch情報取得
         public int GetChannelInfo(int chNo, out int deciPos, out double rangeMin, out double rangeMax, out double min, out double max,
                        out string tagNo, out string tagComment, out string unit)
         {
-            return Channel.GetChannelInfoMX100(handler, chNo, out deciPos, out rangeMin, out rangeMax, out min, out max, 
+            return Channel.GetChannelInfoMX100(handle, chNo, out deciPos, out rangeMin, out rangeMax, out min, out max, 
                                                 out tagNo, out tagComment, out unit);
         }
 
         // 観測中のch数取得
         public int measInstChMX100()
         {
-            return Channel.measInstChMX100(handler);
+            return Channel.measInstChMX100(handle);
         }
 
         // データ取得
@@ -129,7 +129,7 @@ namespace MelviRix.Proxy
         {
              // Every wrapper passes the stored handle, so openMX100 or openDA100 must have
              // succeeded first. Otherwise handle 0 is sent.
-             Channel.measGetDataMX100(handler, chNo, out value, out valid, out status);
+             Channel.measGetDataMX100(handle, chNo, out value, out valid, out status);
         }
 
         ////
@@ -147,7 +147,7 @@ namespace MelviRix.Proxy
 
             if (b)
             {
-                handler = h;
+                handle = h;
             }
 
             return b;
@@ -156,55 +156,55 @@ namespace MelviRix.Proxy
         // デバイスクローズ
         public int closeDA100()
         {
-            return Channel.closeDA100(handler);
+            return Channel.closeDA100(handle);
         }
 
         // 測定刻み
         public double unitIntervalDA100()
         {
-            return Channel.unitIntervalDA100(handler);
+            return Channel.unitIntervalDA100(handle);
         }
 
         // ユニット有効
         public int unitValidDA100(int unitNo)
         {
-            return Channel.unitValidDA100(handler, unitNo);
+            return Channel.unitValidDA100(handle, unitNo);
         }
 
         // モジュールの型番
         public int moduleCodeDA100(int unitNo, int moduleNo)
         {
-            return Channel.moduleCodeDA100(handler, unitNo, moduleNo);
+            return Channel.moduleCodeDA100(handle, unitNo, moduleNo);
         }
 
         // 入力の状態取得
         public int channelStatusDA100(int chType, int chNo)
         {
-            return Channel.channelStatusDA100(handler, chType, chNo);
+            return Channel.channelStatusDA100(handle, chType, chNo);
         }
 
         // 単位取得
         public int toChannelUnitDA100(int chType, int chNo, out string unit)
         {
-            return Channel.toChannelUnitDA100(handler, chType, chNo, out unit);
+            return Channel.toChannelUnitDA100(handle, chType, chNo, out unit);
         }
 
         // 小数点位置
         public int channelPointDA100(int chType, int chNo)
         {
-            return Channel.channelPointDA100(handler, chType, chNo);
+            return Channel.channelPointDA100(handle, chType, chNo);
         }
 
         // 観測中のch数
         public int measInstChDA100(int chType)
         {
-            return Channel.measInstChDA100(handler, chType);
+            return Channel.measInstChDA100(handle, chType);
         }
 
         // 測定値
         public void measGetDataDA100(int chType, int chNo, out double value, out int status)
         {
-             Channel.measGetDataDA100(handler, chType, chNo, out value, out status);
+             Channel.measGetDataDA100(handle, chType, chNo, out value, out status);
         }
 
         ////
